@@ -258,9 +258,9 @@ namespace TimeDoctorII
             cnt = 0;
             while(i < m_line.Count) {
                 if (m_line.Sample(i).type == SampleType.Start) {
-                    // For a queue, val is the index of the receive sample, so the length runs from
-                    // send to receive.
-                    int end=(int)m_line.Sample(i).val;
+                    // For a queue, the low 32 bits of val are the index of the receive sample, so
+                    // the length runs from send to receive.
+                    int end=(int)((long)m_line.Sample(i).val & 0xFFFFFFFF);
                     m_idx[cnt]=i;
                     m_len[cnt]=m_line.Sample(end).time-m_line.Sample(i).time;
                     cnt++;
@@ -293,11 +293,11 @@ namespace TimeDoctorII
                 int idx2;
                 int dotmp;
                 gridView1.Cell(i+2,0).Text=Times.Time2String((Send=m_line.Sample(m_idx[i]).time),Divisor);
-                dotmp=(int)m_line.Sample(m_idx[i]).val;
+                dotmp=(int)((long)m_line.Sample(m_idx[i]).val & 0xFFFFFFFF);
                 gridView1.Cell(i+2,1).Text=Times.Time2String((Recv=m_line.Sample(dotmp).time),Divisor);
                 gridView1.Cell(i+2,2).Text=Times.Time2String((Work=m_len[i]),Divisor);
                 idx2=m_cnt-i-1;
-                dotmp=(int)m_line.Sample(m_idx[idx2]).val;
+                dotmp=(int)((long)m_line.Sample(m_idx[idx2]).val & 0xFFFFFFFF);
                 gridView1.Cell(i+2,3).Text=Times.Time2String((Send=m_line.Sample(m_idx[idx2]).time),Divisor);
                 gridView1.Cell(i+2,4).Text=Times.Time2String((Recv=m_line.Sample(dotmp).time),Divisor);
                 gridView1.Cell(i+2,5).Text=Times.Time2String((Work=m_len[idx2]),Divisor);

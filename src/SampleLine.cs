@@ -652,11 +652,10 @@ namespace TimeDoctorII
 		}
 
 		public string DescrString(int sample) {
-			// Steps back over Start and Event samples to the nearest sample of another type, or to
-			// index 0.
+			// Steps back to the nearest Start or Event sample, or to index 0.
 			while (sample > 0) {
-				if (m_array[sample].type != SampleType.Start &&
-					m_array[sample].type != SampleType.Event)
+				if (m_array[sample].type == SampleType.Start ||
+					m_array[sample].type == SampleType.Event)
 					break;
 				sample--;
 			}

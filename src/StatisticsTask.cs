@@ -131,8 +131,9 @@ public string Calculate(double t_from, double t_to, double d_from, double d_to, 
 		max_color = Math.Max(max_color, (int)m_line.Sample(stop_index).val) ;
 		index = stop_index;
 	}
-	// Colours are limited to 0..40; if no run matched, min stays 0 and max becomes 0, giving one
-	// slot for colour 0.
+	// Colours are limited to 0..40; if no run matched, min and max become 0, giving one slot for
+	// colour 0.
+	if (min_color > max_color) min_color = max_color = 0;
 	min_color = Math.Max(min_color,0); 
 	max_color = Math.Max(min_color,Math.Min(max_color,40));
 	m_color_stats = new StatisticsColor[max_color-min_color+1];

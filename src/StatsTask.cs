@@ -597,8 +597,10 @@ namespace TimeDoctorII
 			get { return durationSlider1.MaxTime; }
 			set 
 			{ 
-				durationSlider1.MaxTime = value;
+				// The text, which its handler parses back rounded, goes first, so the slider keeps
+				// the exact value and a run of exactly that length stays in range.
 				textBox4.Text = value.ToString();
+				durationSlider1.MaxTime = value;
 			}
 		}
 
@@ -1041,10 +1043,15 @@ namespace TimeDoctorII
 						gridView1.Cell(row, 8 + colclr*4).Text = String.Format("{0:0.##}", cc.IntAvg) + " #/s";
 						gridView1.Cell(row, 9 + colclr*4).Text = cc.IntMax.ToString() + " #/s";
 						++row;
-						gridView1.Cell(row, 6 + colclr*4).Text = Times.Time2String(cc.IntTtl/dt);
+						gridView1.Cell(row, 6 + colclr*4).Text = Times.Time2String(cc.IntTTtl);
 						gridView1.Cell(row, 7 + colclr*4).Text = Times.Time2String(cc.IntTMin);
 						gridView1.Cell(row, 8 + colclr*4).Text = Times.Time2String(cc.IntTAvg);
 						gridView1.Cell(row, 9 + colclr*4).Text = Times.Time2String(cc.IntTMax);
+						++row;
+						gridView1.Cell(row, 6 + colclr*4).Text = Int2String(cps*cc.IntTTtl/dt);
+						gridView1.Cell(row, 7 + colclr*4).Text = Int2String(cps*cc.IntTMin);
+						gridView1.Cell(row, 8 + colclr*4).Text = Int2String(cps*cc.IntTAvg);
+						gridView1.Cell(row, 9 + colclr*4).Text = Int2String(cps*cc.IntTMax);
 						++row;
 					}
 						

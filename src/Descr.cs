@@ -1,0 +1,11 @@
+namespace TimeDoctorII
+{
+    public struct Descr
+    {
+        public double time;
+        public DescrType type;
+        public int id;
+        public string descr;
+        public double val;
+    }
+}

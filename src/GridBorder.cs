@@ -1,0 +1,10 @@
+namespace TimeDoctorII
+{
+    public enum GridBorder
+    {
+        None,
+        Left,
+        Top,
+        Bottom
+    }
+}

@@ -1,0 +1,12 @@
+namespace TimeDoctorII
+{
+    public enum SampleType
+    {
+        Start,
+        Stop,
+        Suspend,
+        Resume,
+        Event,
+        End
+    }
+}
