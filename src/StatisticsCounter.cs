@@ -60,11 +60,11 @@ public void Calculate(double t_from, double t_to, double w_from, double w_to) {
 		if (s_from >= t_to) break;
 		double v1	= m_line.Sample(m_index + 1).val - m_line.Sample(m_index).val;
 		// t1 is the overlap of sample interval [s_from, s_to] with [t_from, t_to]. Example:
-		// samples at 10 and 20 with a range from 15 to 30 give min(10, 20, 5) = 5.
-		double t1	= Math.Min(Math.Min(s_to - s_from, t_to - s_from), s_to - t_from);
+		// samples at 10 and 20 with a range from 15 to 30 give min(20, 30) - max(10, 15) = 5.
+		double t1	= Math.Min(s_to, t_to) - Math.Max(s_from, t_from);
 		if (s_to != s_from && (t_from != s_from || t_to != s_to))
 			v1 *= (t1 / (s_to - s_from));
-		double t2	= Math.Max(0,Math.Min(s_to - s_from, Math.Min(w_to - s_from, s_to - w_from)));
+		double t2	= Math.Max(0,Math.Min(s_to, w_to) - Math.Max(s_from, w_from));
 		// The window share is taken as a fraction of the already scaled range part.
 		double v2    = t1 == 0 ? v1 : v1 * (t2 / t1);
 		m_dt  += (t1);

@@ -1258,6 +1258,8 @@ namespace TimeDoctorII
 			MemoryStream st = new MemoryStream(bytes, false);
 			// The text is offered to the clipboard as a CSV stream.
 			obj.SetData(DataFormats.CommaSeparatedValue, st);
+			// Mono's clipboard passes on text formats only, so the same text goes as text too.
+			obj.SetData(DataFormats.Text, s);
 			Clipboard.SetDataObject(obj);
 
 		}

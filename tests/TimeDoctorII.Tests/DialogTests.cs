@@ -72,6 +72,8 @@ namespace TimeDoctorII.Tests
                 Assert.Equal("Cyc", grid.Cell(9, 0).Text);
                 Assert.NotEqual("", grid.Cell(9, 6).Text);
                 Assert.EndsWith("%", grid.Cell(11, 6).Text);
+                // Copy Data: a run a line, with its counter's growth while it ran, less the interrupt
+                Assert.StartsWith("\"Start\",\"Stop\",\"Incl\",\"Excl\",\"Color\",\"Cyc\"\n0,0.01,0.01,0.009,0,9000\n", stats.RecalculateFullData());
 
                 stats.MaxTime = 0.6;
                 stats.MinTime = 0.5;
