@@ -10,24 +10,21 @@ namespace TimeDoctorII
     public class SampleLines : IEnumerable
     {
         private SampleFile m_file;
-        private LineType m_type;
         private string m_name;
         private List<SampleLine> m_lines = new List<SampleLine>();
         public bool Collapsed = false;
         public Brush BrushDark;
         public Brush BrushLight;
         public Pen PenDark;
-        private Pen m_pen_light;
 
+        // Nothing reads a section's type or light pen, so they are not kept.
         public SampleLines(SampleFile file, LineType type, string name, Brush brush_dark, Brush brush_light, Pen pen_dark, Pen pen_light)
         {
             m_file = file;
-            m_type = type;
             m_name = name;
             BrushDark = brush_dark;
             BrushLight = brush_light;
             PenDark = pen_dark;
-            m_pen_light = pen_light;
         }
 
         public SampleFile File
