@@ -410,7 +410,7 @@ namespace TimeDoctorII
                         // true before reading, stays true only when the file ends without END.
                         break;
                     }
-                    else
+                    else if (s[0] != "CPU")
                     {
                         mylogcol.Add("" + linecnt.ToString().PadLeft(8)+":  "+text);
                     }
@@ -596,9 +596,9 @@ namespace TimeDoctorII
                 {
                     // A CPU name is found by substring search, so a name contained in another
                     // CPU's name can match the wrong entry. pp > 0 requires a flag character
-                    // before the name, so a match at position 0 is skipped. Unnamed CPUs would
-                    // make IndexOf throw.
-                    int pp = block.IndexOf(cpu.Name);
+                    // before the name, so a match at position 0 is skipped. An unnamed CPU has
+                    // no entry and keeps its visibility.
+                    int pp = (cpu.Name == null ? -1 : block.IndexOf(cpu.Name));
                     if (pp > 0)
                         cpu.Visible = (block.Substring(pp - 1, 1) == "T");
                 }

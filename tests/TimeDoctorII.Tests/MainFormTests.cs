@@ -84,6 +84,17 @@ namespace TimeDoctorII.Tests
             third.OrderFromString(kept);
             Assert.Equal(new[] { "T3", "T2", "T1" }, Names(third.Section(LineType.Task)));
             Assert.False(third.Section(LineType.Task)[2].SelfVisible);
+
+            // a line before the first CPU line makes an unnamed CPU, which has no entry to restore
+            string[] early = { "TIME 1000", "STA 0 1 0", "STO 0 1 100", "CPU A", "STA 0 2 200", "STO 0 2 500", "END" };
+            SampleFile boot = Traces.Load(early);
+            boot.SetAllVisible();
+            boot.CPU(1).Visible = false;
+            SampleFile bootAgain = Traces.Load(early);
+            bootAgain.SetAllVisible();
+            bootAgain.OrderFromString(boot.OrderToString(""));
+            Assert.True(bootAgain.CPU(0).Visible);
+            Assert.False(bootAgain.CPU(1).Visible);
         }
 
         [Fact]

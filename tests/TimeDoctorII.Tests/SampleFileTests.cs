@@ -88,9 +88,10 @@ namespace TimeDoctorII.Tests
             Assert.True(Traces.Load("TIME 1000", "STA 0 1 5").tdi_file_missing_end_token());
 
             string mark = "BOGUS" + Guid.NewGuid().ToString("N");
-            Traces.Load("STA 0 1 5", mark + " 1 2", "END");
+            Traces.Load("CPU " + mark, "STA 0 1 5", mark + " 1 2", "END");
             string log = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "TimeDoctor_log_file.txt");
             Assert.Contains(mark + " 1 2", File.ReadAllText(log));
+            Assert.DoesNotContain("CPU " + mark, File.ReadAllText(log));
         }
     }
 }
