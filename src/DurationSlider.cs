@@ -171,8 +171,8 @@ namespace TimeDoctorII {
         }
         // This converts the clip rectangle, widened by 1 px on each side, to times. Handlers read
         // it through ClipMin/ClipMax to skip ticks outside the repaint area.
-        m_clip_min = (clip.Left - 1) * m_ttl_time / m_width;
-        m_clip_max = (clip.Right + 1) * m_ttl_time / m_width;
+        m_clip_min = (clip.Left - 1 - m_left) * m_ttl_time / m_width;
+        m_clip_max = (clip.Right + 1 - m_left) * m_ttl_time / m_width;
 
         // Call event handler.
         OnPaintTicks();
@@ -189,6 +189,7 @@ namespace TimeDoctorII {
       max = Math.Max(min + 1, Math.Min(m_width - 1, max));
       g.DrawRectangle(pen, m_left + min, 1, max - min, 
                       DurationSlider.SliderHeight - 2);
+      pen.Dispose();
     }
 
     /// <summary>

@@ -597,6 +597,7 @@ namespace TimeDoctorII
 			);	
 
 			g.DrawString(m_name, f, Brushes.Black, text_rect, format);
+			format.Dispose();
 
 			if (cursor) {
 				Pen pen = new Pen(Color.Red, 1.0f);
@@ -626,6 +627,7 @@ namespace TimeDoctorII
 			g.DrawPath(m_section.PenDark, path);
 			path.Dispose();
 			g.DrawString(m_cpu.Name, f, m_section.BrushDark, text_rect, format);
+			format.Dispose();
 		}	
 
 		public static GraphicsPath RoundedRectangle(Rectangle rect, int radius)
@@ -659,7 +661,9 @@ namespace TimeDoctorII
 					break;
 				sample--;
 			}
-			if (m_type == LineType.Task || m_type == LineType.Isr || m_type == LineType.Agent)
+			// Only a Start holds its closer's index; other samples hold a colour or nothing.
+			if ((m_type == LineType.Task || m_type == LineType.Isr || m_type == LineType.Agent) &&
+				m_array[sample].type == SampleType.Start)
 				return DescrStringPart(sample) + DescrStringPart((int)m_array[sample].val);
 			else
 				return DescrStringPart(sample);
@@ -725,8 +729,9 @@ namespace TimeDoctorII
 		public void GetCounterDifference(double from, double to, out double time, out double val) {
 			int a = BinarySearch(from);
 			int b = BinarySearch(to);
-			// Moves b one sample on, so the span reaches the first sample at or after to.
-			if (m_array[b].time <= to && b < m_cnt)
+			// Moves b one sample on, so the span reaches the first sample at or after to, unless b
+			// is the last sample.
+			if (m_array[b].time <= to && b < m_cnt - 1)
 				b++;
 			time = m_array[b].time - m_array[a].time;
 			val = m_array[b].val - m_array[a].val;
@@ -851,6 +856,7 @@ namespace TimeDoctorII
 										g.FillRectangle(brush, 
 											x0, rect.Bottom - BarHeight - LowMargin, 
 											x1 - x0, BarHeight);
+										brush.Dispose();
 									}
 									g.DrawRectangle(pen, 
 										x0, rect.Bottom - BarHeight - LowMargin, 

@@ -627,29 +627,29 @@ namespace TimeDoctorII
 
 		/// <summary>
 		/// The checkbox means "use entire range", so passing true unchecks it and shows the
-		/// constraint controls. The getter returns the raw checkbox state.
+		/// constraint controls, and the getter reads it back the same way.
 		/// </summary>
 		public bool ConstrainDuration
 		{
-			get { return checkBox2.Checked; }
+			get { return !checkBox2.Checked; }
 			set { checkBox2.Checked = !value; }
 		}
 
 		public bool ConstrainTime
 		{
-			get { return checkBox1.Checked; }
+			get { return !checkBox1.Checked; }
 			set { checkBox1.Checked = !value; }
 		}
 
 		public bool ConstrainColor
 		{
-			get { return checkBox3.Checked; }
+			get { return !checkBox3.Checked; }
 			set { checkBox3.Checked = !value; }
 		}
 
 		public bool ConstrainTask
 		{
-			get { return checkBox4.Checked; }
+			get { return !checkBox4.Checked; }
 			set { checkBox4.Checked = !value; }
 		}
 		
@@ -1068,7 +1068,7 @@ namespace TimeDoctorII
 							{
 								double clks = (ii.Line.Type == LineType.MemCycles) ? ccps : cps;
 								++row;
-								gridView1.Cell(row, 6 + colclr*4).Text = String.Format("{0:0.##}%", 100*ii.Ttl/(clks*dt));
+								gridView1.Cell(row, 6 + colclr*4).Text = String.Format("{0:0.##}%", 100*ii.Ttl/(clks*cc.ExclTtl));
 								gridView1.Cell(row, 7 + colclr*4).Text = String.Format("{0:0.##}%", 100*ii.PercMin);
 								gridView1.Cell(row, 8 + colclr*4).Text = String.Format("{0:0.##}%", 100*ii.PercAvg);
 								gridView1.Cell(row, 9 + colclr*4).Text = String.Format("{0:0.##}%", 100*ii.PercMax);
@@ -1226,7 +1226,9 @@ namespace TimeDoctorII
 				g.FillRectangle(b, rsq);
 				g.DrawRectangle(Pens.Black, rsq);
 				g.DrawString(str, e.Font, Brushes.Black, rtex, sf);
+				b.Dispose();
 			}
+			sf.Dispose();
 
 		}
 

@@ -1,3 +1,5 @@
+using System.Drawing;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
@@ -71,9 +73,17 @@ namespace TimeDoctorII.Tests
                 Assert.Equal("1ms", grid.Cell(7, 6).Text);
                 Assert.Equal("Cyc", grid.Cell(9, 0).Text);
                 Assert.NotEqual("", grid.Cell(9, 6).Text);
-                Assert.EndsWith("%", grid.Cell(11, 6).Text);
+                Assert.Equal("100%", grid.Cell(11, 6).Text);
                 // Copy Data: a run a line, with its counter's growth while it ran, less the interrupt
                 Assert.StartsWith("\"Start\",\"Stop\",\"Incl\",\"Excl\",\"Color\",\"Cyc\"\n0,0.01,0.01,0.009,0,9000\n", stats.RecalculateFullData());
+
+                // a repaint of part of the duration slider still marks the run lengths inside it
+                DurationSlider slider = (DurationSlider)stats.Controls.Find("durationSlider1", true)[0];
+                int tick;
+                using (Bitmap full = Traces.Paint(slider, slider.ClientRectangle))
+                    tick = Enumerable.Range(0, full.Width).First(x => full.GetPixel(x, 12).ToArgb() == Color.DarkBlue.ToArgb());
+                using (Bitmap part = Traces.Paint(slider, new Rectangle(tick - 1, 0, 3, slider.Height)))
+                    Assert.Equal(Color.DarkBlue.ToArgb(), part.GetPixel(tick, 12).ToArgb());
 
                 stats.MaxTime = 0.6;
                 stats.MinTime = 0.5;

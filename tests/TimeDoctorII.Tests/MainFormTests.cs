@@ -1,5 +1,4 @@
 using System.Drawing;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -21,11 +20,8 @@ namespace TimeDoctorII.Tests
                 // the view paints the run in its colour 0, red
                 PictureBox view = Traces.Find<PictureBox>(form);
                 bool red = false;
-                using (Bitmap bmp = new Bitmap(view.Width, view.Height))
-                using (Graphics g = Graphics.FromImage(bmp))
+                using (Bitmap bmp = Traces.Paint(view, view.ClientRectangle))
                 {
-                    typeof(Control).GetMethod("OnPaint", BindingFlags.NonPublic | BindingFlags.Instance)
-                        .Invoke(view, new object[] { new PaintEventArgs(g, view.ClientRectangle) });
                     for (int x = 0; x < bmp.Width && !red; x++)
                         for (int y = 0; y < bmp.Height && !red; y++)
                             red = bmp.GetPixel(x, y).ToArgb() == Color.Red.ToArgb();
@@ -103,13 +99,17 @@ namespace TimeDoctorII.Tests
             SampleFile file = Traces.Load("TIME 1000", "CPU c", "DNM 0 1 Msg",
                 "STA 0 1 0", "DSC 0 1 first_start", "STO 0 1 10", "DSC 0 1 first_stop",
                 "STA 0 1 20", "DSC 0 1 second_start", "STO 0 1 30", "DSC 0 1 second_stop",
-                "OCC 8 1 5", "DSC 0 1 note_one", "OCC 8 1 25", "DSC 0 1 note_two", "END");
+                "OCC 8 1 5", "DSC 0 1 note_one", "OCC 8 1 25", "DSC 0 1 note_two", "NAM 0 2 Idle", "END");
 
             SampleLine task = file.Section(LineType.Task)[0];
             Assert.Equal("\nMsg= second_start\nMsg= second_stop", task.DescrString(task.BinarySearch(0.021)));
 
             SampleLine note = file.Section(LineType.Note)[0];
             Assert.Equal("\nMsg= note_two", note.DescrString(note.BinarySearch(0.026)));
+
+            // a task that never ran has only its End sample, which holds no closer's index
+            SampleLine idle = file.Section(LineType.Task)[1];
+            Assert.Equal("", idle.DescrString(idle.BinarySearch(0.005)));
         }
     }
 }

@@ -77,6 +77,11 @@ namespace TimeDoctorII.Tests
             // a counter that falls has wrapped at 32 bits
             SampleLine cycles = file.Section(LineType.Value)[0];
             Assert.Equal(16 + Wrap, cycles.Sample(1).val);
+            // a span that ends after the last sample stops at it
+            double dt, dv;
+            cycles.GetCounterDifference(0.002, 0.01, out dt, out dv);
+            Assert.Equal(0.005, dt, 9);
+            Assert.Equal(32, dv);
         }
 
         [Fact]

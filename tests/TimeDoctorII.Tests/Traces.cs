@@ -1,4 +1,6 @@
+using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -22,6 +24,16 @@ namespace TimeDoctorII.Tests
             SampleFile file = new SampleFile();
             file.LoadFile(Write(lines));
             return file;
+        }
+
+        // Paints a control into a bitmap as a repaint of clip would.
+        public static Bitmap Paint(Control control, Rectangle clip)
+        {
+            Bitmap bmp = new Bitmap(control.Width, control.Height);
+            using (Graphics g = Graphics.FromImage(bmp))
+                typeof(Control).GetMethod("OnPaint", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(control, new object[] { new PaintEventArgs(g, clip) });
+            return bmp;
         }
 
         public static T Find<T>(Control parent) where T : Control
