@@ -209,7 +209,7 @@ namespace TimeDoctorII
             if (m_cnt < MaxDisplay*2)
                 len = (m_cnt+1)/2;
             else
-                len = 40;
+                len = MaxDisplay;
             gridView1.Columns = 4;
             // The two extra rows hold the headers.
             gridView1.Rows = len+2;
@@ -226,13 +226,12 @@ namespace TimeDoctorII
             gridView1.Cell(1,3).Text="Length";
             for (i=0;i<len;i++) {
                 double Divisor=0.001;
-                double Time, Work;
-                gridView1.Cell(i+2,0).Text=Times.Time2String((Time=m_line.Sample(m_idx[i]).time),Divisor);
-                gridView1.Cell(i+2,1).Text=Times.Time2String((Work=m_len[i]),Divisor);
+                gridView1.Cell(i+2,0).Text=Times.Time2String(m_line.Sample(m_idx[i]).time,Divisor);
+                gridView1.Cell(i+2,1).Text=Times.Time2String(m_len[i],Divisor);
                 // The longest side reads from the end, starting with the longest entry.
                 int idx2=m_cnt-i-1;
-                gridView1.Cell(i+2,2).Text=Times.Time2String((Time=m_line.Sample(m_idx[idx2]).time),Divisor);
-                gridView1.Cell(i+2,3).Text=Times.Time2String((Work=m_len[idx2]),Divisor);
+                gridView1.Cell(i+2,2).Text=Times.Time2String(m_line.Sample(m_idx[idx2]).time,Divisor);
+                gridView1.Cell(i+2,3).Text=Times.Time2String(m_len[idx2],Divisor);
             }
             gridView1.AutoSize2();
             // The arrays are released once the grid is filled.
@@ -272,7 +271,7 @@ namespace TimeDoctorII
             if (m_cnt < MaxDisplay*2)
                 len = (m_cnt+1)/2;
             else
-                len = 40;
+                len = MaxDisplay;
             gridView1.Columns = 6;
             gridView1.Rows = len+2;
             gridView1.Font = new Font("Arial",8);
@@ -289,18 +288,17 @@ namespace TimeDoctorII
             gridView1.Cell(1,5).Text="Length";
             for (i=0;i<len;i++) {
                 double Divisor=0.001;
-                double Send, Recv, Work;
                 int idx2;
-                int dotmp;
-                gridView1.Cell(i+2,0).Text=Times.Time2String((Send=m_line.Sample(m_idx[i]).time),Divisor);
-                dotmp=(int)((long)m_line.Sample(m_idx[i]).val & 0xFFFFFFFF);
-                gridView1.Cell(i+2,1).Text=Times.Time2String((Recv=m_line.Sample(dotmp).time),Divisor);
-                gridView1.Cell(i+2,2).Text=Times.Time2String((Work=m_len[i]),Divisor);
+                int recv_index;
+                gridView1.Cell(i+2,0).Text=Times.Time2String(m_line.Sample(m_idx[i]).time,Divisor);
+                recv_index=(int)((long)m_line.Sample(m_idx[i]).val & 0xFFFFFFFF);
+                gridView1.Cell(i+2,1).Text=Times.Time2String(m_line.Sample(recv_index).time,Divisor);
+                gridView1.Cell(i+2,2).Text=Times.Time2String(m_len[i],Divisor);
                 idx2=m_cnt-i-1;
-                dotmp=(int)((long)m_line.Sample(m_idx[idx2]).val & 0xFFFFFFFF);
-                gridView1.Cell(i+2,3).Text=Times.Time2String((Send=m_line.Sample(m_idx[idx2]).time),Divisor);
-                gridView1.Cell(i+2,4).Text=Times.Time2String((Recv=m_line.Sample(dotmp).time),Divisor);
-                gridView1.Cell(i+2,5).Text=Times.Time2String((Work=m_len[idx2]),Divisor);
+                recv_index=(int)((long)m_line.Sample(m_idx[idx2]).val & 0xFFFFFFFF);
+                gridView1.Cell(i+2,3).Text=Times.Time2String(m_line.Sample(m_idx[idx2]).time,Divisor);
+                gridView1.Cell(i+2,4).Text=Times.Time2String(m_line.Sample(recv_index).time,Divisor);
+                gridView1.Cell(i+2,5).Text=Times.Time2String(m_len[idx2],Divisor);
             }
             gridView1.AutoSize2();
             m_idx=null;
