@@ -129,7 +129,6 @@ namespace TimeDoctorII {
     private void DurationSlider_Paint(object sender, System.Windows.Forms.PaintEventArgs e) {
       int i, min, max;
       double tmp;
-      bool b;
       
       // Paint swaps min and max when they are reversed, so the filled regions below always get
       // non-negative widths.
