@@ -265,11 +265,11 @@ namespace TimeDoctorII
             m_file_name = name;
             m_missing_tdi_end_token = true;
             // collect unrecognized lines for the log file
-            List<string> mylogcol = new List<string>();
-            mylogcol.Add("========");
-            mylogcol.Add("Date: "+DateTime.Now.ToString());
+            List<string> log_lines = new List<string>();
+            log_lines.Add("========");
+            log_lines.Add("Date: "+DateTime.Now.ToString());
             
-            mylogcol.Add("File: "+name);
+            log_lines.Add("File: "+name);
             string text;
             using (StreamReader sr = new StreamReader(name))
             {
@@ -412,7 +412,7 @@ namespace TimeDoctorII
                     }
                     else if (s[0] != "CPU")
                     {
-                        mylogcol.Add("" + linecnt.ToString().PadLeft(8)+":  "+text);
+                        log_lines.Add(linecnt.ToString().PadLeft(8)+":  "+text);
                     }
                     
                 }
@@ -420,19 +420,19 @@ namespace TimeDoctorII
 
             // The first three entries are the header, so the log is written only when at least one
             // line was unrecognised. Write failures are swallowed so logging never blocks a load.
-            if (mylogcol.Count >3)
+            if (log_lines.Count >3)
             {
                
-                string mylogfilename=Path.GetDirectoryName(Application.ExecutablePath);
-                mylogfilename=Path.Combine(mylogfilename,"TimeDoctor_log_file.txt");
+                string log_file_name=Path.GetDirectoryName(Application.ExecutablePath);
+                log_file_name=Path.Combine(log_file_name,"TimeDoctor_log_file.txt");
                 try
                 {
-                    StreamWriter tdfile = File.AppendText(mylogfilename);
-                    foreach (var kk in mylogcol.ToArray())
+                    StreamWriter log_file = File.AppendText(log_file_name);
+                    foreach (var log_line in log_lines)
                     {
-                        tdfile.WriteLine(kk);
+                        log_file.WriteLine(log_line);
                     }
-                    tdfile.Close();
+                    log_file.Close();
                 }
                 catch { }
             }
