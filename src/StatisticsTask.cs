@@ -221,7 +221,7 @@ public string CalculateSingleColor(double t_from, double t_to, double d_from, do
 		if (m_line.Sample(index).type != SampleType.Start) continue;
 		int stop_index = (int)m_line.Sample(index).val;
 		if (m_line.Sample(stop_index).type != SampleType.Stop) break; // should not have been false
-		int stickiness = (int)m_line.Sample(stop_index).val;
+		int color = (int)m_line.Sample(stop_index).val;
 		double start = m_line.Sample(index).time;
 		double stop = m_line.Sample(stop_index).time;
 		double len = stop-start;
@@ -345,7 +345,7 @@ public string CalculateSingleColor(double t_from, double t_to, double d_from, do
 				line		+= ","+sys_excl_time.ToString();
 			else
 				line		+= ","+len.ToString();
-			line		+= ","+stickiness.ToString()+counter_line+"\n";
+			line		+= ","+color.ToString()+counter_line+"\n";
 		}
 		m_int_ttl += susps_in;
 		m_int_avg += susps;
