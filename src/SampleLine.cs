@@ -352,7 +352,7 @@ namespace TimeDoctorII
 		public void Calculate(double end_time) {
 			// Stack depth cannot exceed the sample count, hence m_cnt + 1 slots.
 			int[] colorstack = new int[m_cnt + 1];
-			int[] canddstack = new int[m_cnt + 1];
+			int[] openerstack = new int[m_cnt + 1];
 			int i;
 			int l;
 			int top;
@@ -429,10 +429,10 @@ namespace TimeDoctorII
 						if (m_array[i].type == SampleType.Start) {
 							bot++;
 							m_max_value = Math.Max(bot, m_max_value);
-							// canddstack serves here as a FIFO of pending Start indices. l is the
+							// openerstack serves here as a FIFO of pending Start indices. l is the
 							// head and t the tail, both wrapping modulo m_cnt, and each Stop takes
 							// the oldest pending Start.
-							canddstack[t] = i;
+							openerstack[t] = i;
 							t = (t + 1) % m_cnt;
 							// Queue samples pack two numbers. The depth after this sample is
 							// multiplied by 2^32, and the index of the paired sample goes in the
@@ -445,7 +445,7 @@ namespace TimeDoctorII
 								m_array[i].val = bot * ((double)UInt32.MaxValue + 1);
 							} else {
 								int o;
-								o = canddstack[l];
+								o = openerstack[l];
 								l = (l + 1) % m_cnt;
 								// Example: Start at 0, Start at 1, Stop at 2 gives val[2] = 1*2^32
 								// + 0, and val[0] becomes 1*2^32 + 2, so each end of the pair can
@@ -471,18 +471,17 @@ namespace TimeDoctorII
 				case LineType.Cycles:
 				case LineType.MemCycles:
 				case LineType.Value:
-					double time = 0, val = 0;
+					double prev = 0, wrap = 0;
 					for (i = 0; i < m_cnt; i++) {
 						// Each raw counter value first gets the wrap offset gathered so far. A
 						// value below its predecessor counts as one more 32-bit wrap, so
-						// 0xFFFFFFF0 followed by 0x10 becomes 0x10 + 2^32. Here time holds the
-						// previous corrected value, not a time.
-						m_array[i].val += val;
-						if (m_array[i].val < time) {
-							val += (double)UInt32.MaxValue + 1;
+						// 0xFFFFFFF0 followed by 0x10 becomes 0x10 + 2^32.
+						m_array[i].val += wrap;
+						if (m_array[i].val < prev) {
+							wrap += (double)UInt32.MaxValue + 1;
 							m_array[i].val += (double)UInt32.MaxValue + 1;
 						}
-						time = m_array[i].val;
+						prev = m_array[i].val;
 					}
 					break;
 				case LineType.Note:
@@ -509,13 +508,13 @@ namespace TimeDoctorII
 							else
 								break;
 						}
-						canddstack[bot++] = i;
+						openerstack[bot++] = i;
 					}
 					else if (m_array[i].type == SampleType.Suspend) {
 						// A Suspend level inherits the colour of the level below it, or none at
 						// the bottom.
 						colorstack[bot] = bot > 0 ? colorstack[bot - 1] : -1;
-						canddstack[bot++] = i;
+						openerstack[bot++] = i;
 					}
 					else if (m_array[i].type == SampleType.Stop || m_array[i].type == SampleType.Resume) {
 						int color = -1;
@@ -533,7 +532,7 @@ namespace TimeDoctorII
 						if (bot > 0) {
 							bot--;
 							int o;
-							o = canddstack[bot];
+							o = openerstack[bot];
 							m_array[o].val = i;
 							// A Color description on the closing sample wins over the one pushed
 							// by its opener.
@@ -547,13 +546,13 @@ namespace TimeDoctorII
 				// 1 is its index.
 				bot = bot - 1;
 				while (bot >= 0) {
-					if (m_array[canddstack[bot]].type == SampleType.Start)
+					if (m_array[openerstack[bot]].type == SampleType.Start)
 						AddSample(SampleType.Stop, end_time);
 					else {
 						while (m_suspend_cnt > 0)
 							AddSample(SampleType.Resume, end_time);
 					}
-					m_array[canddstack[bot]].val = m_cnt - 1;
+					m_array[openerstack[bot]].val = m_cnt - 1;
 					bot = bot - 1;
 				}
 				
