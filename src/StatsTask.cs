@@ -963,36 +963,36 @@ namespace TimeDoctorII
 			}
 			
 			// Counters with a zero total get no rows, so the row count depends on the data.
-			foreach (StatisticsCounter ii in m_stats.Counters)
+			foreach (StatisticsCounter counter in m_stats.Counters)
 			{
-				if (ii.Ttl > 0)
+				if (counter.Ttl > 0)
 				{
 					
 					gridView1.Cell(row, 0).Format.Alignment = StringAlignment.Near;
 					gridView1.Row(row).Border = GridBorder.Top;
-					gridView1.Cell(row, 0).Text = ii.Name;
+					gridView1.Cell(row, 0).Text = counter.Name;
 					gridView1.Cell(row, 0).Format.Alignment = StringAlignment.Near;
-					gridView1.Cell(row, 2).Text = String.Format("{0:0.###} MCy/s", ii.Ttl/(1000000*dt));
-					gridView1.Cell(row, 3).Text = Int2String(ii.Min);
-					gridView1.Cell(row, 4).Text = Int2String(ii.Avg);
-					gridView1.Cell(row, 5).Text = Int2String(ii.Max);
+					gridView1.Cell(row, 2).Text = String.Format("{0:0.###} MCy/s", counter.Ttl/(1000000*dt));
+					gridView1.Cell(row, 3).Text = Int2String(counter.Min);
+					gridView1.Cell(row, 4).Text = Int2String(counter.Avg);
+					gridView1.Cell(row, 5).Text = Int2String(counter.Max);
 					++row;
 					
-					if (ii.IsCycles)
+					if (counter.IsCycles)
 					{
 						// Memory-cycle counters are scaled by the memory clock. All others use the
 						// CPU clock.
-						double clks = (ii.Line.Type == LineType.MemCycles) ? ccps : cps;
+						double clks = (counter.Line.Type == LineType.MemCycles) ? ccps : cps;
 						gridView1.Cell(row - 1, gridView1.Columns - 1).Text = "cycles";
 						gridView1.Cell(row - 1, gridView1.Columns - 1).Format.Alignment = StringAlignment.Near;
 						// Leaves one row blank before the percentage row.
 						++row;
 						// Counter cycles as a share of the cycles available during execution time,
 						// excluding interrupts.
-						gridView1.Cell(row, 2).Text = String.Format("{0:0.##}%", 100*ii.Ttl/(clks*m_stats.ExclTtl));
-						gridView1.Cell(row, 3).Text = String.Format("{0:0.##}%", 100*ii.PercMin);
-						gridView1.Cell(row, 4).Text = String.Format("{0:0.##}%", 100*ii.PercAvg);
-						gridView1.Cell(row, 5).Text = String.Format("{0:0.##}%", 100*ii.PercMax);
+						gridView1.Cell(row, 2).Text = String.Format("{0:0.##}%", 100*counter.Ttl/(clks*m_stats.ExclTtl));
+						gridView1.Cell(row, 3).Text = String.Format("{0:0.##}%", 100*counter.PercMin);
+						gridView1.Cell(row, 4).Text = String.Format("{0:0.##}%", 100*counter.PercAvg);
+						gridView1.Cell(row, 5).Text = String.Format("{0:0.##}%", 100*counter.PercMax);
 						gridView1.Cell(row, gridView1.Columns - 1).Text = "percentage";
 						gridView1.Cell(row, gridView1.Columns - 1).Format.Alignment = StringAlignment.Near;
 						++row;
@@ -1005,73 +1005,73 @@ namespace TimeDoctorII
 				// Process the color data of the agent
 				int colclr = 0;
 				// A null entry ends the colour list.
-				foreach (StatisticsColor cc in m_stats.ColorStats)
+				foreach (StatisticsColor color_stats in m_stats.ColorStats)
 				{
-					if (cc == null)
+					if (color_stats == null)
 						break;
 
 					gridView1.Cell(0, 6 + colclr*4).NoSize = false;
-					gridView1.Cell(0, 6 + colclr*4).Text = "Color(" + cc.Color + "): " + cc.N.ToString() + " of " + m_stats.AllN.ToString() + string.Format(" ({0:0.###}/s)", (cc.N/dt));
+					gridView1.Cell(0, 6 + colclr*4).Text = "Color(" + color_stats.Color + "): " + color_stats.N.ToString() + " of " + m_stats.AllN.ToString() + string.Format(" ({0:0.###}/s)", (color_stats.N/dt));
 					// Each colour's block restarts at row 2, so its figures line up with the
 					// matching rows of the main columns.
 					row=2;
-					gridView1.Cell(row, 6 + colclr*4).Text = String.Format("{0:0.##}%", td*cc.InclTtl);
-					gridView1.Cell(row, 7 + colclr*4).Text = Times.Time2String(cc.InclMin);
-					gridView1.Cell(row, 8 + colclr*4).Text = Times.Time2String(cc.InclAvg);
-					gridView1.Cell(row, 9 + colclr*4).Text = Times.Time2String(cc.InclMax);
+					gridView1.Cell(row, 6 + colclr*4).Text = String.Format("{0:0.##}%", td*color_stats.InclTtl);
+					gridView1.Cell(row, 7 + colclr*4).Text = Times.Time2String(color_stats.InclMin);
+					gridView1.Cell(row, 8 + colclr*4).Text = Times.Time2String(color_stats.InclAvg);
+					gridView1.Cell(row, 9 + colclr*4).Text = Times.Time2String(color_stats.InclMax);
 					row++;
-					gridView1.Cell(row, 6 + colclr*4).Text = Int2String(cps*cc.InclTtl/dt);
-					gridView1.Cell(row, 7 + colclr*4).Text = Int2String(cps*cc.InclMin);
-					gridView1.Cell(row, 8 + colclr*4).Text = Int2String(cps*cc.InclAvg);
-					gridView1.Cell(row, 9 + colclr*4).Text = Int2String(cps*cc.InclMax);
+					gridView1.Cell(row, 6 + colclr*4).Text = Int2String(cps*color_stats.InclTtl/dt);
+					gridView1.Cell(row, 7 + colclr*4).Text = Int2String(cps*color_stats.InclMin);
+					gridView1.Cell(row, 8 + colclr*4).Text = Int2String(cps*color_stats.InclAvg);
+					gridView1.Cell(row, 9 + colclr*4).Text = Int2String(cps*color_stats.InclMax);
 					row++;
-					gridView1.Cell(row, 6 + colclr*4).Text = String.Format("{0:0.##}%", td*cc.ExclTtl);
-					gridView1.Cell(row, 7 + colclr*4).Text = Times.Time2String(cc.ExclMin);
-					gridView1.Cell(row, 8 + colclr*4).Text = Times.Time2String(cc.ExclAvg);
-					gridView1.Cell(row, 9 + colclr*4).Text = Times.Time2String(cc.ExclMax);
+					gridView1.Cell(row, 6 + colclr*4).Text = String.Format("{0:0.##}%", td*color_stats.ExclTtl);
+					gridView1.Cell(row, 7 + colclr*4).Text = Times.Time2String(color_stats.ExclMin);
+					gridView1.Cell(row, 8 + colclr*4).Text = Times.Time2String(color_stats.ExclAvg);
+					gridView1.Cell(row, 9 + colclr*4).Text = Times.Time2String(color_stats.ExclMax);
 					row++;
-					gridView1.Cell(row, 6 + colclr*4).Text = Int2String(cps*cc.ExclTtl/dt);
-					gridView1.Cell(row, 7 + colclr*4).Text = Int2String(cps*cc.ExclMin);
-					gridView1.Cell(row, 8 + colclr*4).Text = Int2String(cps*cc.ExclAvg);
-					gridView1.Cell(row, 9 + colclr*4).Text = Int2String(cps*cc.ExclMax);
+					gridView1.Cell(row, 6 + colclr*4).Text = Int2String(cps*color_stats.ExclTtl/dt);
+					gridView1.Cell(row, 7 + colclr*4).Text = Int2String(cps*color_stats.ExclMin);
+					gridView1.Cell(row, 8 + colclr*4).Text = Int2String(cps*color_stats.ExclAvg);
+					gridView1.Cell(row, 9 + colclr*4).Text = Int2String(cps*color_stats.ExclMax);
 					++row;
 				
 					if (!m_is_agent)
 					{
-						gridView1.Cell(row, 6 + colclr*4).Text = Int2String(cc.IntTtl/dt) + " #/s";
-						gridView1.Cell(row, 7 + colclr*4).Text = cc.IntMin.ToString() + " #/s";
-						gridView1.Cell(row, 8 + colclr*4).Text = String.Format("{0:0.##}", cc.IntAvg) + " #/s";
-						gridView1.Cell(row, 9 + colclr*4).Text = cc.IntMax.ToString() + " #/s";
+						gridView1.Cell(row, 6 + colclr*4).Text = Int2String(color_stats.IntTtl/dt) + " #/s";
+						gridView1.Cell(row, 7 + colclr*4).Text = color_stats.IntMin.ToString() + " #/s";
+						gridView1.Cell(row, 8 + colclr*4).Text = String.Format("{0:0.##}", color_stats.IntAvg) + " #/s";
+						gridView1.Cell(row, 9 + colclr*4).Text = color_stats.IntMax.ToString() + " #/s";
 						++row;
-						gridView1.Cell(row, 6 + colclr*4).Text = Times.Time2String(cc.IntTTtl);
-						gridView1.Cell(row, 7 + colclr*4).Text = Times.Time2String(cc.IntTMin);
-						gridView1.Cell(row, 8 + colclr*4).Text = Times.Time2String(cc.IntTAvg);
-						gridView1.Cell(row, 9 + colclr*4).Text = Times.Time2String(cc.IntTMax);
+						gridView1.Cell(row, 6 + colclr*4).Text = Times.Time2String(color_stats.IntTTtl);
+						gridView1.Cell(row, 7 + colclr*4).Text = Times.Time2String(color_stats.IntTMin);
+						gridView1.Cell(row, 8 + colclr*4).Text = Times.Time2String(color_stats.IntTAvg);
+						gridView1.Cell(row, 9 + colclr*4).Text = Times.Time2String(color_stats.IntTMax);
 						++row;
-						gridView1.Cell(row, 6 + colclr*4).Text = Int2String(cps*cc.IntTTtl/dt);
-						gridView1.Cell(row, 7 + colclr*4).Text = Int2String(cps*cc.IntTMin);
-						gridView1.Cell(row, 8 + colclr*4).Text = Int2String(cps*cc.IntTAvg);
-						gridView1.Cell(row, 9 + colclr*4).Text = Int2String(cps*cc.IntTMax);
+						gridView1.Cell(row, 6 + colclr*4).Text = Int2String(cps*color_stats.IntTTtl/dt);
+						gridView1.Cell(row, 7 + colclr*4).Text = Int2String(cps*color_stats.IntTMin);
+						gridView1.Cell(row, 8 + colclr*4).Text = Int2String(cps*color_stats.IntTAvg);
+						gridView1.Cell(row, 9 + colclr*4).Text = Int2String(cps*color_stats.IntTMax);
 						++row;
 					}
 						
-					foreach (StatisticsCounter ii in cc.Counters)
+					foreach (StatisticsCounter counter in color_stats.Counters)
 					{
-						if (ii.Ttl > 0)
+						if (counter.Ttl > 0)
 						{
-							gridView1.Cell(row, 6 + colclr*4).Text = Int2String(ii.Ttl/dt);
-							gridView1.Cell(row, 7 + colclr*4).Text = Int2String(ii.Min);
-							gridView1.Cell(row, 8 + colclr*4).Text = Int2String(ii.Avg);
-							gridView1.Cell(row, 9 + colclr*4).Text = Int2String(ii.Max);
+							gridView1.Cell(row, 6 + colclr*4).Text = Int2String(counter.Ttl/dt);
+							gridView1.Cell(row, 7 + colclr*4).Text = Int2String(counter.Min);
+							gridView1.Cell(row, 8 + colclr*4).Text = Int2String(counter.Avg);
+							gridView1.Cell(row, 9 + colclr*4).Text = Int2String(counter.Max);
 							++row;
-							if (ii.IsCycles)
+							if (counter.IsCycles)
 							{
-								double clks = (ii.Line.Type == LineType.MemCycles) ? ccps : cps;
+								double clks = (counter.Line.Type == LineType.MemCycles) ? ccps : cps;
 								++row;
-								gridView1.Cell(row, 6 + colclr*4).Text = String.Format("{0:0.##}%", 100*ii.Ttl/(clks*cc.ExclTtl));
-								gridView1.Cell(row, 7 + colclr*4).Text = String.Format("{0:0.##}%", 100*ii.PercMin);
-								gridView1.Cell(row, 8 + colclr*4).Text = String.Format("{0:0.##}%", 100*ii.PercAvg);
-								gridView1.Cell(row, 9 + colclr*4).Text = String.Format("{0:0.##}%", 100*ii.PercMax);
+								gridView1.Cell(row, 6 + colclr*4).Text = String.Format("{0:0.##}%", 100*counter.Ttl/(clks*color_stats.ExclTtl));
+								gridView1.Cell(row, 7 + colclr*4).Text = String.Format("{0:0.##}%", 100*counter.PercMin);
+								gridView1.Cell(row, 8 + colclr*4).Text = String.Format("{0:0.##}%", 100*counter.PercAvg);
+								gridView1.Cell(row, 9 + colclr*4).Text = String.Format("{0:0.##}%", 100*counter.PercMax);
 								++row;
 							}
 						}
@@ -1096,10 +1096,10 @@ namespace TimeDoctorII
 						gridView1.Column(9 + colclr*4).BackColor = Color.LightYellow;
 					}
 					// The colour list has 8 entries, so colour numbers wrap modulo 8.
-					gridView1.Cell(1, 6 + colclr*4).BackColor = SampleLine.color_list[cc.Color%8];
-					gridView1.Cell(1, 7 + colclr*4).BackColor = SampleLine.color_list[cc.Color%8];
-					gridView1.Cell(1, 8 + colclr*4).BackColor = SampleLine.color_list[cc.Color%8];
-					gridView1.Cell(1, 9 + colclr*4).BackColor = SampleLine.color_list[cc.Color%8];
+					gridView1.Cell(1, 6 + colclr*4).BackColor = SampleLine.color_list[color_stats.Color%8];
+					gridView1.Cell(1, 7 + colclr*4).BackColor = SampleLine.color_list[color_stats.Color%8];
+					gridView1.Cell(1, 8 + colclr*4).BackColor = SampleLine.color_list[color_stats.Color%8];
+					gridView1.Cell(1, 9 + colclr*4).BackColor = SampleLine.color_list[color_stats.Color%8];
 
 					++colclr;
 				}
